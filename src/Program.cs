@@ -97,7 +97,7 @@ namespace EldeDor
         static int SelfTest(Payload payload, string requested)
         {
             string dir = InstallRunner.ValidateDirectory(requested);
-            string tempRoot = Path.GetFullPath(Path.GetTempPath()).TrimEnd('\\') + "\\";
+            string tempRoot = Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             // The self-test folder must lie strictly below TEMP, never TEMP itself.
             if (!dir.StartsWith(tempRoot, StringComparison.OrdinalIgnoreCase) || dir.Length <= tempRoot.Length)
                 throw new ArgumentException("Self-test requires an empty directory below TEMP.");
@@ -160,10 +160,10 @@ namespace EldeDor
             foreach (string resource in assembly.GetManifestResourceNames())
             {
                 if (!resource.StartsWith("dramevan/", StringComparison.Ordinal)) continue;
-                string path = Path.GetFullPath(Path.Combine(Root, resource.Substring(4).Replace('/', '\\')));
+                string path = Path.GetFullPath(Path.Combine(Root, resource.Substring("dramevan/".Length).Replace('/', Path.DirectorySeparatorChar)));
                 // Every extracted path must stay inside Root, so a resource name with ".." cannot
                 // write elsewhere.
-                if (!path.StartsWith(Root + "\\", StringComparison.OrdinalIgnoreCase))
+                if (!path.StartsWith(Root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     throw new IOException("Invalid embedded payload path.");
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 using (Stream input = assembly.GetManifestResourceStream(resource))
@@ -236,9 +236,9 @@ namespace EldeDor
         internal static string ValidateDirectory(string dir)
         {
             // Quote, CR, LF and NUL are rejected because they would break the installer command
-            // line; only drive-letter paths are accepted.
+            // line; only drive-letter paths are accepted, or rooted paths where there are no drives.
             if (String.IsNullOrWhiteSpace(dir) || dir.IndexOfAny(new[] { '"', '\r', '\n', '\0' }) >= 0 ||
-                !Regex.IsMatch(dir, @"^[A-Za-z]:[\\/]")) throw new ArgumentException("Choose a folder on a local drive.");
+                !Regex.IsMatch(dir, Path.DirectorySeparatorChar == '/' ? "^/" : @"^[A-Za-z]:[\\/]")) throw new ArgumentException("Choose a folder on a local drive.");
             string full = Path.GetFullPath(dir).TrimEnd('\\', '/');
             // After trimming separators a length of 3 or less is a drive root such as C:, which is
             // refused along with mapped network drives.
