@@ -37,13 +37,12 @@ namespace EldeDor
                     throw new ArgumentException("Usage: EldeDor.exe [/selftest \"<empty temp directory>\"]");
                 payload = new Payload();
                 payload.Extract();
-                Payload current = payload;
                 // The WebView2 assemblies are loaded from the extracted lib folder as bytes, so
                 // they need not sit beside the executable.
                 AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => {
                     string n = new AssemblyName(e.Name).Name;
                     if (n != "Microsoft.Web.WebView2.Core" && n != "Microsoft.Web.WebView2.WinForms") return null;
-                    string p = Path.Combine(current.Root, "lib", n + ".dll");
+                    string p = Path.Combine(payload.Root, "lib", n + ".dll");
                     return Assembly.Load(File.ReadAllBytes(p));
                 };
                 // Points native DLL loading at lib so the WebView2 loader shipped with the payload
